@@ -154,8 +154,9 @@ namespace Solterix.SF.Dal
                         command.CommandText = command.CommandText.Replace("#" + Constants.TableLiteral, QuoteTableName(parameter.Value.ToString()));
                     } else
                     {
-                        // A null value is passed as is, without conversion to DBNull.
-                        var parameter1 = new OleDbParameter(parameter.Key, parameter.Value);
+                        // Null is converted to DBNull because OLE DB treats a null value as an
+                        // unset parameter.
+                        var parameter1 = new OleDbParameter(parameter.Key, parameter.Value == null ? DBNull.Value : parameter.Value);
                         command.Parameters.Add(parameter1);
                     }
                 }

@@ -108,14 +108,15 @@ namespace Solterix.SF.Dal.Tests
 
         #region Access
         [Fact]
-        public void MsAccessRunBindsMarkersInMemberOrder()
+        public void MsAccessRunBindsMarkersInMemberOrderAndNull()
         {
             var db = Seed(Access(), "(?, ?)");
+            db.Run("INSERT INTO Orders (Id, Name) VALUES (?, ?)", new { Id = 3, Name = (string)null });
             db.Run("UPDATE Orders SET Name = ? WHERE Id = ?", new { Name = "Cy", Id = 2 });
 
             var rows = db.Select<Order>("SELECT Id, Name FROM Orders ORDER BY Id");
-            Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Id));
-            Assert.Equal(new[] { "Ann", "Cy" }, rows.Select(r => r.Name));
+            Assert.Equal(new[] { 1, 2, 3 }, rows.Select(r => r.Id));
+            Assert.Equal(new[] { "Ann", "Cy", null }, rows.Select(r => r.Name));
         }
 
         [Fact]
