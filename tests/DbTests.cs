@@ -49,21 +49,54 @@ namespace Solterix.SF.Dal.Tests
         }
 
         /// <summary>
-        /// Orders (1, Ann) and (2, Bob), inserted with the back end's own markers.
+        /// SqlServerDb or MsAccessDb holding Orders (1, Ann) and (2, Bob), inserted with its own markers.
         /// </summary>
-        private static IDb Seed(IDb db, string markers)
+        private IDb Seeded(bool access)
         {
+            var db = access ? Access() : SqlServer();
+            var markers = access ? "(?, ?)" : "(@Id, @Name)";
             db.Run("CREATE TABLE Orders (Id INTEGER, Name TEXT)");
             db.Run("INSERT INTO Orders (Id, Name) VALUES " + markers, new { Id = 1, Name = "Ann" });
             db.Run("INSERT INTO Orders (Id, Name) VALUES " + markers, new { Id = 2, Name = "Bob" });
             return db;
         }
 
+        #region Both back ends
+        /// <summary>
+        /// On Access the "A.B" alias goes through as "A__B" and comes back as "A.B".
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SelectMapsEveryRowWithNestedAliases(bool access)
+        {
+            var db = Seeded(access);
+            var where = access ? " WHERE Id > ?" : " WHERE Id > @Id";
+
+            var rows = db.Select<Order>("SELECT Id, Name AS [Customer.Name] FROM Orders" + where + " ORDER BY Id", new { Id = 0 });
+            Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Id));
+            Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.Customer.Name));
+            Assert.Empty(db.Select<Order>("SELECT Id FROM Orders" + where, new { Id = 9 }));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SelectOneTakesFirstRowOrNull(bool access)
+        {
+            var db = Seeded(access);
+
+            Assert.Equal("Ann", db.SelectOne<Order>("SELECT Id, Name FROM Orders ORDER BY Id").Name);
+            Assert.Null(db.SelectOne<Order>("SELECT Id FROM Orders WHERE Id = " + (access ? "?" : "@Id"), new { Id = 9 }));
+        }
+        #endregion
+
+
         #region SQL Server
         [Fact]
         public void SqlServerRunBindsNamedValuesAndNull()
         {
-            var db = Seed(SqlServer(), "(@Id, @Name)");
+            var db = Seeded(false);
             db.Run("INSERT INTO Orders (Id, Name) VALUES (@Id, @Name)", new { Id = 3, Name = (string)null });
             db.Run("UPDATE Orders SET Name = @Name WHERE Id = @Id", new { Name = "Cy", Id = 2 });
             db.Run("DELETE FROM Orders WHERE Id = @Id", new { Id = 1 });
@@ -71,26 +104,6 @@ namespace Solterix.SF.Dal.Tests
             var rows = db.Select<Order>("SELECT Id, Name FROM Orders ORDER BY Id");
             Assert.Equal(new[] { 2, 3 }, rows.Select(r => r.Id));
             Assert.Equal(new[] { "Cy", null }, rows.Select(r => r.Name));
-        }
-
-        [Fact]
-        public void SqlServerSelectMapsEveryRowWithNestedAliases()
-        {
-            var db = Seed(SqlServer(), "(@Id, @Name)");
-
-            var rows = db.Select<Order>("SELECT Id, Name AS [Customer.Name] FROM Orders WHERE Id > @Id ORDER BY Id", new { Id = 0 });
-            Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Id));
-            Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.Customer.Name));
-            Assert.Empty(db.Select<Order>("SELECT Id FROM Orders WHERE Id > @Id", new { Id = 9 }));
-        }
-
-        [Fact]
-        public void SqlServerSelectOneTakesFirstRowOrNull()
-        {
-            var db = Seed(SqlServer(), "(@Id, @Name)");
-
-            Assert.Equal("Ann", db.SelectOne<Order>("SELECT Id, Name FROM Orders ORDER BY Id").Name);
-            Assert.Null(db.SelectOne<Order>("SELECT Id FROM Orders WHERE Id = @Id", new { Id = 9 }));
         }
 
         [Fact]
@@ -110,33 +123,13 @@ namespace Solterix.SF.Dal.Tests
         [Fact]
         public void MsAccessRunBindsMarkersInMemberOrderAndNull()
         {
-            var db = Seed(Access(), "(?, ?)");
+            var db = Seeded(true);
             db.Run("INSERT INTO Orders (Id, Name) VALUES (?, ?)", new { Id = 3, Name = (string)null });
             db.Run("UPDATE Orders SET Name = ? WHERE Id = ?", new { Name = "Cy", Id = 2 });
 
             var rows = db.Select<Order>("SELECT Id, Name FROM Orders ORDER BY Id");
             Assert.Equal(new[] { 1, 2, 3 }, rows.Select(r => r.Id));
             Assert.Equal(new[] { "Ann", "Cy", null }, rows.Select(r => r.Name));
-        }
-
-        [Fact]
-        public void MsAccessSelectMapsEveryRowWithNestedAliases()
-        {
-            var db = Seed(Access(), "(?, ?)");
-
-            var rows = db.Select<Order>("SELECT Id, Name AS [Customer.Name] FROM Orders WHERE Id > ? ORDER BY Id", new { Id = 0 });
-            Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Id));
-            Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.Customer.Name));
-            Assert.Empty(db.Select<Order>("SELECT Id FROM Orders WHERE Id > ?", new { Id = 9 }));
-        }
-
-        [Fact]
-        public void MsAccessSelectOneTakesFirstRowOrNull()
-        {
-            var db = Seed(Access(), "(?, ?)");
-
-            Assert.Equal("Ann", db.SelectOne<Order>("SELECT Id, Name FROM Orders ORDER BY Id").Name);
-            Assert.Null(db.SelectOne<Order>("SELECT Id FROM Orders WHERE Id = ?", new { Id = 9 }));
         }
 
         [Fact]
