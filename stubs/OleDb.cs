@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 namespace System.Data.OleDb
 {
     /// <summary>
-    /// Takes an Access connection string ("Provider=...;Data Source=<file>") and drops its Provider.
+    /// Takes an Access connection string ("Provider=...;Data Source=...") and drops its Provider.
     /// </summary>
     public class OleDbConnection : SqliteConnection
     {
