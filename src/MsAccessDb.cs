@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Solterix.SF.Dal
 {
@@ -32,9 +33,9 @@ namespace Solterix.SF.Dal
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.Connection = connection;
-                    // Every dot in the query text, including inside literals, becomes "__"; column
-                    // names are mapped back below.
-                    cmd.CommandText = selectQuery.Replace(".", "__");
+                    // Dots inside bracketed names, such as "[A.B]" aliases, become "__"; literals and
+                    // other dots are left as written. Column names are mapped back below.
+                    cmd.CommandText = Regex.Replace(selectQuery, @"'[^']*'|\[[^\]]*\]", m => m.Value[0] == '[' ? m.Value.Replace(".", "__") : m.Value);
 
                     SetParameter(cmd, parameters);
 
@@ -82,7 +83,7 @@ namespace Solterix.SF.Dal
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.Connection = connection;
-                    cmd.CommandText = selectQuery.Replace(".", "__"); ;
+                    cmd.CommandText = Regex.Replace(selectQuery, @"'[^']*'|\[[^\]]*\]", m => m.Value[0] == '[' ? m.Value.Replace(".", "__") : m.Value); ;
 
                     SetParameter(cmd, parameters);
 

@@ -63,7 +63,7 @@ namespace Solterix.SF.Dal.Tests
 
         #region Both back ends
         /// <summary>
-        /// On Access the "A.B" alias goes through as "A__B" and comes back as "A.B".
+        /// On Access the "A.B" alias goes through as "A__B" and comes back as "A.B"; other dots stay.
         /// </summary>
         [Theory]
         [InlineData(false)]
@@ -73,7 +73,7 @@ namespace Solterix.SF.Dal.Tests
             var db = Seeded(access);
             var where = access ? " WHERE Id > ?" : " WHERE Id > @Id";
 
-            var rows = db.Select<Order>("SELECT Id, Name AS [Customer.Name] FROM Orders" + where + " ORDER BY Id", new { Id = 0 });
+            var rows = db.Select<Order>("SELECT Orders.Id, Name AS [Customer.Name] FROM Orders" + where + " ORDER BY Id", new { Id = 0 });
             Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Id));
             Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.Customer.Name));
             Assert.Empty(db.Select<Order>("SELECT Id FROM Orders" + where, new { Id = 9 }));
@@ -86,7 +86,7 @@ namespace Solterix.SF.Dal.Tests
         {
             var db = Seeded(access);
 
-            Assert.Equal("Ann", db.SelectOne<Order>("SELECT Id, Name FROM Orders ORDER BY Id").Name);
+            Assert.Equal("Ann", db.SelectOne<Order>("SELECT Id, Name FROM Orders WHERE Id < 1.5 ORDER BY Orders.Id").Name);
             Assert.Null(db.SelectOne<Order>("SELECT Id FROM Orders WHERE Id = " + (access ? "?" : "@Id"), new { Id = 9 }));
         }
         #endregion
