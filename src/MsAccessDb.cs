@@ -83,7 +83,7 @@ namespace Solterix.SF.Dal
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.Connection = connection;
-                    cmd.CommandText = Regex.Replace(selectQuery, @"'[^']*'|\[[^\]]*\]", m => m.Value[0] == '[' ? m.Value.Replace(".", "__") : m.Value); ;
+                    cmd.CommandText = Regex.Replace(selectQuery, @"'[^']*'|\[[^\]]*\]", m => m.Value[0] == '[' ? m.Value.Replace(".", "__") : m.Value);
 
                     SetParameter(cmd, parameters);
 
