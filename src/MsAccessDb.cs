@@ -157,8 +157,7 @@ namespace Solterix.SF.Dal
                     {
                         // Null is converted to DBNull because OLE DB treats a null value as an
                         // unset parameter.
-                        var parameter1 = new OleDbParameter(parameter.Key, parameter.Value == null ? DBNull.Value : parameter.Value);
-                        command.Parameters.Add(parameter1);
+                        command.Parameters.Add(new OleDbParameter(parameter.Key, parameter.Value == null ? DBNull.Value : parameter.Value));
                     }
                 }
             }

@@ -156,8 +156,7 @@ namespace Solterix.SF.Dal
                     {
                         // Null is converted to DBNull because SqlClient treats a null value as an
                         // unset parameter.
-                        var parameter1 = new SqlParameter(parameter.Key, parameter.Value == null ? DBNull.Value : parameter.Value);
-                        command.Parameters.Add(parameter1);
+                        command.Parameters.Add(new SqlParameter(parameter.Key, parameter.Value == null ? DBNull.Value : parameter.Value));
                     }
                 }
             }
